@@ -1,0 +1,9 @@
+namespace Computer_Certificate_Store_Management
+{
+    public enum CertStore
+    {
+        My,
+        Root,
+        Ca
+    }
+}
