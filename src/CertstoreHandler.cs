@@ -77,9 +77,7 @@ namespace Computer_Certificate_Store_Management
 
         public bool Import(X509Certificate2 cert)
         {
-            X509Certificate2[] certs = new X509Certificate2[1];
-            certs[0] = cert;
-            return Import(certs);
+            return Import(new X509Certificate2[] { cert });
         }
 
         public bool Import(X509Certificate2[] certs)
@@ -106,9 +104,7 @@ namespace Computer_Certificate_Store_Management
 
         public bool Remove(X509Certificate2 cert)
         {
-            X509Certificate2[] certs = new X509Certificate2[1];
-            certs[0] = cert;
-            return Remove(certs);
+            return Remove(new X509Certificate2[] { cert });
         }
 
         public bool Remove(X509Certificate2[] certs)
